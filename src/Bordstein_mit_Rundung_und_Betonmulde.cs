@@ -55,10 +55,8 @@ namespace Subassembly
 				}
 				else
 				{
-					// If the library exists but the template is gone, the library is never loaded,
-					// so every static stays null and each forwarding call below fails on a null
-					// MethodInfo.
-					return;
+					// If the library exists but the template is gone, the existing library is loaded
+					// as it is.
 				}
 			}
 			if (forceCompile)
@@ -96,8 +94,9 @@ namespace Subassembly
 
 				_subassemblyProxy = Activator.CreateInstance(theProductClass);
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				throw new ApplicationException("Failed to load the proxy library! " + e.Message, e);
 			}
 		}
 

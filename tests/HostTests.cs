@@ -67,6 +67,9 @@ namespace Subassembly.Tests
 			File.SetLastWriteTime(TemplatePath, File.GetLastWriteTime(LibraryPath).AddMinutes(1));
 			RunHost(out lines);
 			Assert.Equal(Expected("10.5.604.0 edited"), lines);
+			File.Delete(TemplatePath);
+			RunHost(out lines);
+			Assert.Equal(Expected("10.5.604.0 edited"), lines);
 		}
 
 		[Fact]
