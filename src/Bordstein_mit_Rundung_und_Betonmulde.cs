@@ -45,10 +45,10 @@ namespace Subassembly
 				if (File.Exists(proxyTemplatePath))
 				{
 					DateTime LastDLLWriteTime = File.GetLastWriteTime(productDLLPath);
-					DateTime LastPulgInDLLWriteTime = File.GetLastWriteTime(proxyTemplatePath);
+					DateTime LastTemplateWriteTime = File.GetLastWriteTime(proxyTemplatePath);
 					// Rebuilds only when the template was written after the library; an equal or
 					// older template keeps the existing library.
-					if (LastDLLWriteTime < LastPulgInDLLWriteTime)
+					if (LastDLLWriteTime < LastTemplateWriteTime)
 					{
 						forceCompile = true;
 					}
