@@ -70,12 +70,12 @@ namespace Subassembly
 				string winFormsPath = "System.Windows.Forms.dll";
 				string cSharpPath = "Microsoft.CSharp.dll";
 				string systemPath = "System.dll";
-				string[] referecedAssemblies = { winFormsPath, cSharpPath, systemPath };
+				string[] referencedAssemblies = { winFormsPath, cSharpPath, systemPath };
 				// The old library is deleted before compiling, so a compile error leaves no
 				// library and the next load compiles again.
 				if (File.Exists(productDLLPath))
 					File.Delete(productDLLPath);
-				CompileCodes(cs, referecedAssemblies, productDLLPath);
+				CompileCodes(cs, referencedAssemblies, productDLLPath);
 			}
 			InitializeMethods(productDLLPath);
 		}
